@@ -1,0 +1,90 @@
+using System;
+using System.Diagnostics;
+using System.Threading;
+using System.Windows.Forms;
+using Agilent.TMFramework.Lxi.Event;
+using Xunit;
+
+namespace Agilent.TMFramework.Lxi.Event.Tests
+{
+    public class LxiEventViewControlTests : IDisposable
+    {
+        readonly Form m_form = new Form();
+
+        public void Dispose()
+        {
+            m_form.Close();
+            m_form.Dispose();
+            ReceiveTests.WaitForServerExit();
+        }
+
+        T Find<T>(Control parent, string name) where T : Control
+        {
+            return (T)parent.Controls.Find(name, true)[0];
+        }
+
+        static bool PumpUntil(Func<bool> done)
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            while (!done() && watch.ElapsedMilliseconds < 5000)
+            {
+                Application.DoEvents();
+                Thread.Sleep(20);
+            }
+            return done();
+        }
+
+        [Fact]
+        public void StartAndSendShowTheEventInTheReceiveBox()
+        {
+            // Messages are posted back to the thread that started listening, as in a program.
+            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+            LxiEventViewControl view = new LxiEventViewControl();
+            view.Dock = DockStyle.Fill;
+            m_form.Controls.Add(view);
+            m_form.FormClosing += delegate { view.Close(); };
+            m_form.Show();
+
+            Assert.Equal("ALL:5044", Find<TextBox>(view, "DestinationTextBox").Text);
+            Find<Button>(view, "StartReceiveButton").PerformClick();
+            RichTextBox receiveBox = Find<RichTextBox>(view, "ReceiveRichTextBox");
+            Assert.StartsWith("Receiving from", receiveBox.Text);
+
+            Find<Button>(view, "SendButton").PerformClick();
+            Assert.True(PumpUntil(() => receiveBox.Text.Contains("EventId:    LAN0")), receiveBox.Text);
+
+            Find<CheckBox>(view, "IncludeDataCheckBox").Checked = true;
+            Find<TextBox>(view, "DataTextBox").Text = "hello";
+            Find<Button>(view, "SendButton").PerformClick();
+            Assert.True(PumpUntil(() => receiveBox.Text.Contains("Data:       Id = 0 Length = 5")), receiveBox.Text);
+        }
+
+        [Fact]
+        public void SendOptionsDialogEditsDestinationsAndFlags()
+        {
+            LxiSendOptionsDialog dialog = new LxiSendOptionsDialog();
+            dialog.DestinationPath = new DestinationPath("ALL");
+            dialog.Show();
+            TextBox destinations = Find<TextBox>(dialog, "DestinationTextBox");
+
+            Find<TextBox>(dialog, "DestAddressTextBox").Text = "127.0.0.1";
+            Find<NumericUpDown>(dialog, "DestPortNumericUpDown").Value = 2000;
+            Find<Button>(dialog, "DestAddButton").PerformClick();
+            Assert.Equal("ALL:5044, 127.0.0.1:2000", destinations.Text);
+            Assert.Equal(destinations.Text, dialog.DestinationPath.Path);
+
+            Find<Button>(dialog, "DestClearButton").PerformClick();
+            Assert.Equal("", destinations.Text);
+            Assert.Empty(dialog.DestinationPath.Destinations);
+
+            CheckBox error = Find<CheckBox>(dialog, "ErrorCheckBox");
+            error.Checked = true;
+            Assert.Equal(LxiEventFlags.Error, dialog.Flags);
+            error.Checked = false;
+            Assert.Equal(LxiEventFlags.None, dialog.Flags);
+
+            Find<Button>(dialog, "OkayButton").PerformClick();
+            Assert.Equal(DialogResult.OK, dialog.DialogResult);
+        }
+    }
+}

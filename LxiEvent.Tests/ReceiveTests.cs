@@ -1,0 +1,172 @@
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.Net.Sockets;
+using System.Threading;
+using Agilent.TMFramework.Lxi.Event;
+using Xunit;
+
+// Only one LxiEventManager per process can listen at a time, and all share one server process.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Agilent.TMFramework.Lxi.Event.Tests
+{
+    public class ReceiveTests : IDisposable
+    {
+        const int c_port = 5055;
+        readonly DestinationPath m_tcpPath = new DestinationPath("127.0.0.1:" + c_port);
+        readonly DestinationPath m_udpPath = new DestinationPath("ALL:" + c_port);
+        readonly LxiEventManager m_sender = new LxiEventManager();
+        readonly BlockingCollection<LxiMessageArrivedEventArgs> m_arrived = new BlockingCollection<LxiMessageArrivedEventArgs>();
+
+        internal static Process[] ServerProcesses()
+        {
+            return Process.GetProcessesByName("AgilentLxiTcpEventServer");
+        }
+
+        /// <summary>
+        /// Waits for the server process to end by itself once its last client is gone.
+        /// </summary>
+        internal static bool WaitForServerExit()
+        {
+            for (int waited = 0; waited < 5000; waited += 100)
+            {
+                if (ServerProcesses().Length == 0)
+                    return true;
+                Thread.Sleep(100);
+            }
+            return false;
+        }
+
+        public void Dispose()
+        {
+            m_sender.Dispose();
+            WaitForServerExit();
+        }
+
+        /// <summary>
+        /// The listeners' AsyncOperations are never completed, and xunit's own context waits for
+        /// them; a plain context (the thread pool) is what a program without a UI has.
+        /// </summary>
+        internal static void UseThreadPoolContext()
+        {
+            SynchronizationContext.SetSynchronizationContext(null);
+        }
+
+        LxiEventManager StartListening()
+        {
+            UseThreadPoolContext();
+            LxiEventManager manager = new LxiEventManager();
+            manager.MessageArrived += (sender, args) => m_arrived.Add(args);
+            manager.StartMessageNotification(c_port);
+            // The server opens its TCP port on a worker thread, just after the call returns.
+            for (int waited = 0; waited < 5000; waited += 100)
+            {
+                try
+                {
+                    new TcpClient("127.0.0.1", c_port).Close();
+                    break;
+                }
+                catch (SocketException)
+                {
+                    Thread.Sleep(100);
+                }
+            }
+            return manager;
+        }
+
+        LxiMessageArrivedEventArgs NextArrived()
+        {
+            LxiMessageArrivedEventArgs args;
+            m_arrived.TryTake(out args, 3000);
+            return args;
+        }
+
+        void SendLater(params string[] eventIds)
+        {
+            new Thread(() =>
+            {
+                Thread.Sleep(500);
+                foreach (string id in eventIds)
+                {
+                    string[] idAndDomain = id.Split('/');
+                    m_sender.SendEvent(idAndDomain[0], m_udpPath, int.Parse(idAndDomain[1]));
+                }
+            }).Start();
+        }
+
+        [Fact]
+        public void MessageArrivedOverTcpAndUdpUntilSuspendedOrStopped()
+        {
+            using (LxiEventManager manager = StartListening())
+            {
+                m_sender.SendEvent("LAN1", m_tcpPath);
+                LxiMessageArrivedEventArgs args = NextArrived();
+                Assert.Equal("LAN1", args.LxiMessage.EventID);
+                Assert.False(args.ReceivedViaUdp);
+                Assert.NotNull(args.RemoteEndPoint);
+                Assert.NotNull(args.ReceivedTimeStamp);
+
+                m_sender.SendEvent("LAN2", m_udpPath);
+                args = NextArrived();
+                Assert.Equal("LAN2", args.LxiMessage.EventID);
+                Assert.True(args.ReceivedViaUdp);
+
+                manager.SuspendMessageNotification();
+                m_sender.SendEvent("LAN3", m_tcpPath);
+                m_sender.SendEvent("LAN3", m_udpPath);
+                Assert.Null(NextArrived());
+
+                manager.StartMessageNotification(c_port);
+                m_sender.SendEvent("LAN4", m_tcpPath);
+                Assert.Equal("LAN4", NextArrived().LxiMessage.EventID);
+
+                manager.StopMessageNotification();
+                m_sender.SendEvent("LAN5", m_udpPath);
+                Assert.Null(NextArrived());
+            }
+        }
+
+        [Fact]
+        public void ReceiveEventWaitsForTheWantedIdAndDomain()
+        {
+            using (LxiEventManager manager = StartListening())
+            {
+                SendLater("LAN1/0", "LAN7/3", "LAN7/0");
+                LxiEventMessage received = manager.ReceiveEvent("LAN7", 5000);
+                Assert.Equal("LAN7", received.EventID);
+                Assert.Equal(0, received.Domain);
+
+                SendLater("LAN3/2");
+                Assert.Equal("LAN3", manager.ReceiveEvent(LxiEventId.ALL, 5000, 2).EventID);
+            }
+        }
+
+        [Fact]
+        public void ReceiveEventTimesOutAndLeavesManagerNotListening()
+        {
+            UseThreadPoolContext();
+            using (LxiEventManager manager = new LxiEventManager())
+            {
+                manager.MessageArrived += (sender, args) => m_arrived.Add(args);
+                SendLater("LAN1/0");
+                Assert.Throws<TimeoutException>(() => manager.ReceiveEvent("LAN2", 1000));
+
+                m_sender.SendEvent("LAN2", m_udpPath);
+                Assert.Null(NextArrived());
+            }
+        }
+
+        [Fact]
+        public void ServerStartsWithFirstListenerAndEndsAfterLast()
+        {
+            Assert.True(WaitForServerExit());
+            LxiEventManager manager = StartListening();
+            Assert.NotEmpty(ServerProcesses());
+            // A client keeps the server alive on a 200 ms timer; let it reach the server once.
+            Thread.Sleep(500);
+            manager.Dispose();
+            Assert.True(WaitForServerExit());
+        }
+    }
+}
