@@ -48,7 +48,7 @@ namespace Agilent.TMFramework.Lxi.Event.Tests
         /// The listeners' AsyncOperations are never completed, and xunit's own context waits for
         /// them; a plain context (the thread pool) is what a program without a UI has.
         /// </summary>
-        internal static void UseThreadPoolContext()
+        static void UseThreadPoolContext()
         {
             SynchronizationContext.SetSynchronizationContext(null);
         }
