@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.Threading;
 using System.Windows.Forms;
 using Agilent.TMFramework.Lxi.Event;
@@ -23,17 +22,6 @@ namespace Agilent.TMFramework.Lxi.Event.Tests
             return (T)parent.Controls.Find(name, true)[0];
         }
 
-        static bool PumpUntil(Func<bool> done)
-        {
-            Stopwatch watch = Stopwatch.StartNew();
-            while (!done() && watch.ElapsedMilliseconds < 5000)
-            {
-                Application.DoEvents();
-                Thread.Sleep(20);
-            }
-            return done();
-        }
-
         [Fact]
         public void StartAndSendShowTheEventInTheReceiveBox()
         {
@@ -51,12 +39,12 @@ namespace Agilent.TMFramework.Lxi.Event.Tests
             Assert.StartsWith("Receiving from", receiveBox.Text);
 
             Find<Button>(view, "SendButton").PerformClick();
-            Assert.True(PumpUntil(() => receiveBox.Text.Contains("EventId:    LAN0")), receiveBox.Text);
+            Assert.True(ReceiveTests.WaitUntil(() => receiveBox.Text.Contains("EventId:    LAN0"), Application.DoEvents), receiveBox.Text);
 
             Find<CheckBox>(view, "IncludeDataCheckBox").Checked = true;
             Find<TextBox>(view, "DataTextBox").Text = "hello";
             Find<Button>(view, "SendButton").PerformClick();
-            Assert.True(PumpUntil(() => receiveBox.Text.Contains("Data:       Id = 0 Length = 5")), receiveBox.Text);
+            Assert.True(ReceiveTests.WaitUntil(() => receiveBox.Text.Contains("Data:       Id = 0 Length = 5"), Application.DoEvents), receiveBox.Text);
         }
 
         [Fact]

@@ -25,17 +25,38 @@ namespace Agilent.TMFramework.Lxi.Event.Tests
         }
 
         /// <summary>
+        /// Waits up to five seconds for done, calling idle (if any) between the tries.
+        /// </summary>
+        internal static bool WaitUntil(Func<bool> done, Action idle = null)
+        {
+            for (int waited = 0; waited < 5000 && !done(); waited += 100)
+            {
+                if (idle != null)
+                    idle();
+                Thread.Sleep(100);
+            }
+            return done();
+        }
+
+        /// <summary>
         /// Waits for the server process to end by itself once its last client is gone.
         /// </summary>
         internal static bool WaitForServerExit()
         {
-            for (int waited = 0; waited < 5000; waited += 100)
+            return WaitUntil(() => ServerProcesses().Length == 0);
+        }
+
+        static bool TcpPortOpen()
+        {
+            try
             {
-                if (ServerProcesses().Length == 0)
-                    return true;
-                Thread.Sleep(100);
+                new TcpClient("127.0.0.1", c_port).Close();
+                return true;
             }
-            return false;
+            catch (SocketException)
+            {
+                return false;
+            }
         }
 
         public void Dispose()
@@ -60,18 +81,7 @@ namespace Agilent.TMFramework.Lxi.Event.Tests
             manager.MessageArrived += (sender, args) => m_arrived.Add(args);
             manager.StartMessageNotification(c_port);
             // The server opens its TCP port on a worker thread, just after the call returns.
-            for (int waited = 0; waited < 5000; waited += 100)
-            {
-                try
-                {
-                    new TcpClient("127.0.0.1", c_port).Close();
-                    break;
-                }
-                catch (SocketException)
-                {
-                    Thread.Sleep(100);
-                }
-            }
+            WaitUntil(TcpPortOpen);
             return manager;
         }
 
