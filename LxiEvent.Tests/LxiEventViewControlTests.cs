@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Agilent.TMFramework.Lxi.Event;
@@ -22,17 +23,23 @@ namespace Agilent.TMFramework.Lxi.Event.Tests
             return (T)parent.Controls.Find(name, true)[0];
         }
 
-        [Fact]
-        public void StartAndSendShowTheEventInTheReceiveBox()
+        LxiEventViewControl ShowView()
         {
             // Messages are posted back to the thread that started listening, as in a program.
             SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
             LxiEventViewControl view = new LxiEventViewControl();
+            m_form.ClientSize = view.Size;
             view.Dock = DockStyle.Fill;
             m_form.Controls.Add(view);
             m_form.FormClosing += delegate { view.Close(); };
             m_form.Show();
+            return view;
+        }
 
+        [Fact]
+        public void StartAndSendShowTheEventInTheReceiveBox()
+        {
+            LxiEventViewControl view = ShowView();
             Assert.Equal("ALL:5044", Find<TextBox>(view, "DestinationTextBox").Text);
             Find<Button>(view, "StartReceiveButton").PerformClick();
             RichTextBox receiveBox = Find<RichTextBox>(view, "ReceiveRichTextBox");
@@ -45,6 +52,24 @@ namespace Agilent.TMFramework.Lxi.Event.Tests
             Find<TextBox>(view, "DataTextBox").Text = "hello";
             Find<Button>(view, "SendButton").PerformClick();
             Assert.True(ReceiveTests.WaitUntil(() => receiveBox.Text.Contains("Data:       Id = 0 Length = 5"), Application.DoEvents), receiveBox.Text);
+        }
+
+        [Fact]
+        public void ReceiveMenuCopiesAndClearsAScrolledSelection()
+        {
+            RichTextBox receiveBox = Find<RichTextBox>(ShowView(), "ReceiveRichTextBox");
+            // More lines than the box shows, so that it has a scroll bar.
+            receiveBox.Text += new string('\n', 100);
+            ContextMenuStrip menu = receiveBox.ContextMenuStrip;
+            // Under Mono PerformClick does not raise ItemClicked, the event that the control handles.
+            MethodInfo onItemClicked = typeof(ToolStrip).GetMethod("OnItemClicked", BindingFlags.Instance | BindingFlags.NonPublic);
+            Action<string> click = name => onItemClicked.Invoke(menu, new object[] { new ToolStripItemClickedEventArgs(menu.Items[name]) });
+
+            click("ReceiveSelectAllToolStripMenuItem");
+            click("ReceiveCopyToolStripMenuItem");
+            Assert.Equal(receiveBox.Text, Clipboard.GetText());
+            click("ReceiveClearToolStripMenuItem");
+            Assert.Equal("", receiveBox.Text);
         }
 
         [Fact]

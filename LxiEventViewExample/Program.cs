@@ -1,5 +1,4 @@
 using System;
-using System.Drawing;
 using System.Windows.Forms;
 
 namespace Agilent.TMFramework.Lxi.Event
@@ -15,9 +14,9 @@ namespace Agilent.TMFramework.Lxi.Event
 			Application.EnableVisualStyles();
 			Form form = new Form();
 			form.Text = "LXI Events";
-			form.ClientSize = new Size(640, 480);
 
 			LxiEventViewControl eventView = new LxiEventViewControl();
+			form.ClientSize = eventView.Size;
 			eventView.Dock = DockStyle.Fill;
 			form.Controls.Add(eventView);
 			// The control's event manager and the server connection are released with the window.

@@ -380,6 +380,8 @@ namespace Agilent.TMFramework.Lxi.Event
             }
             else if (e.ClickedItem == ReceiveClearToolStripMenuItem)
             {
+                // Mono's RichTextBox can't clear a selection.
+                this.ReceiveRichTextBox.DeselectAll();
                 this.ReceiveRichTextBox.Clear();
             }
         }
