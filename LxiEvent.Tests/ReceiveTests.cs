@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
+using System.IO;
 using System.Net.Sockets;
 using System.Threading;
 using Agilent.TMFramework.Lxi.Event;
@@ -134,6 +135,117 @@ namespace Agilent.TMFramework.Lxi.Event.Tests
                 manager.StopMessageNotification();
                 m_sender.SendEvent("LAN5", m_udpPath);
                 Assert.Null(NextArrived());
+            }
+        }
+
+        static TcpClient ConnectInstrument()
+        {
+            TcpClient instrument = new TcpClient("127.0.0.1", c_port);
+            instrument.NoDelay = true;
+            return instrument;
+        }
+
+        static void Write(TcpClient instrument, byte[] bytes, int offset, int count)
+        {
+            instrument.GetStream().Write(bytes, offset, count);
+        }
+
+        [Fact]
+        public void TcpPacketsSplitByTheStreamArriveWhole()
+        {
+            using (LxiEventManager manager = StartListening())
+            using (TcpClient instrument = ConnectInstrument())
+            {
+                byte[] packet = PacketTests.NewMessage("LAN1", 0).GetPacketBytes();
+                Write(instrument, packet, 0, 10);
+                Thread.Sleep(200);
+                Write(instrument, packet, 10, packet.Length - 10);
+                Assert.Equal("LAN1", NextArrived().LxiMessage.EventID);
+
+                // A burst longer than one read of 1472 bytes.
+                byte[] burst = new byte[packet.Length * 40];
+                for (int i = 0; i < 40; i++)
+                    Buffer.BlockCopy(packet, 0, burst, i * packet.Length, packet.Length);
+                Write(instrument, burst, 0, burst.Length);
+                for (int i = 0; i < 40; i++)
+                    Assert.Equal("LAN1", NextArrived().LxiMessage.EventID);
+            }
+        }
+
+        [Fact]
+        public void AnInstrumentResettingItsConnectionLeavesTheOthersRead()
+        {
+            using (LxiEventManager manager = StartListening())
+            using (TcpClient instrument = ConnectInstrument())
+            {
+                // Closing with a zero linger time resets the connection while the server reads.
+                TcpClient reset = ConnectInstrument();
+                reset.LingerState = new LingerOption(true, 0);
+                Thread.Sleep(500);
+                reset.Close();
+                Thread.Sleep(500);
+                byte[] packet = PacketTests.NewMessage("LAN3", 0).GetPacketBytes();
+                Write(instrument, packet, 0, packet.Length);
+                Assert.Equal("LAN3", NextArrived().LxiMessage.EventID);
+            }
+        }
+
+        [Fact]
+        public void AMalformedDatagramLeavesUdpListening()
+        {
+            using (LxiEventManager manager = StartListening())
+            using (UdpClient instrument = new UdpClient())
+            {
+                instrument.Send(new byte[5], 5, DestinationPath.LxiUdpAddress, c_port);
+                m_sender.SendEvent("LAN4", m_udpPath);
+                Assert.Equal("LXIERROR", NextArrived().LxiMessage.EventID);
+                Assert.Equal("LAN4", NextArrived().LxiMessage.EventID);
+            }
+        }
+
+        [Fact]
+        public void TcpHandlersRunOneAtATimeInArrivalOrder()
+        {
+            using (LxiEventManager manager = StartListening())
+            {
+                int running = 0, most = 0;
+                manager.MessageArrived += (sender, args) =>
+                {
+                    most = Math.Max(most, Interlocked.Increment(ref running));
+                    Thread.Sleep(50);
+                    Interlocked.Decrement(ref running);
+                };
+                for (int i = 0; i < 6; i++)
+                    m_sender.SendEvent(PacketTests.NewMessage("LAN" + i, 0), m_tcpPath);
+                for (int i = 0; i < 6; i++)
+                    Assert.Equal("LAN" + i, NextArrived().LxiMessage.EventID);
+                Assert.Equal(1, most);
+            }
+        }
+
+        [Fact]
+        public void TcpListeningComesBackAfterTheLostServerCouldNotBeRestartedAtOnce()
+        {
+            using (LxiEventManager manager = StartListening())
+            {
+                // Under Mono a process is found by the name of its file, so it is found first.
+                Process[] lost = ServerProcesses();
+                string server = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AgilentLxiTcpEventServer.exe");
+                File.Move(server, server + ".away");
+                try
+                {
+                    foreach (Process process in lost)
+                        process.Kill();
+                    // Meanwhile the keep-alive timer fails to find the server program.
+                    Thread.Sleep(1000);
+                }
+                finally
+                {
+                    File.Move(server + ".away", server);
+                }
+                Assert.True(WaitUntil(TcpPortOpen));
+                m_sender.SendEvent("LAN8", m_tcpPath);
+                Assert.Equal("LAN8", NextArrived().LxiMessage.EventID);
             }
         }
 

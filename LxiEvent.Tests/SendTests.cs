@@ -99,6 +99,29 @@ namespace Agilent.TMFramework.Lxi.Event.Tests
         }
 
         [Fact]
+        public void SendRetriedAfterALaterDestinationFailedReachesEachOne()
+        {
+            TcpListener first = StartReceiver(), second = StartReceiver();
+            DestinationPath path = new DestinationPath(PathTo(first).Path + ", " + PathTo(second).Path);
+            IPEndPoint secondEndPoint = (IPEndPoint)second.LocalEndpoint;
+            second.Stop();
+            using (LxiEventManager manager = new LxiEventManager())
+            {
+                Assert.Throws<ArgumentException>(() => manager.SendEvent("LAN1", path));
+                second = new TcpListener(secondEndPoint);
+                second.Start();
+                manager.SendEvent("LAN2", path);
+                using (TcpClient firstClient = first.AcceptTcpClient(), secondClient = second.AcceptTcpClient())
+                {
+                    Assert.Equal("LAN2", ReadEvent(firstClient).EventID);
+                    Assert.Equal("LAN2", ReadEvent(secondClient).EventID);
+                }
+            }
+            first.Stop();
+            second.Stop();
+        }
+
+        [Fact]
         public void SendEventByUdpMulticastReachesTheGroup()
         {
             using (UdpClient receiver = new UdpClient(new IPEndPoint(IPAddress.Any, 0)))

@@ -165,10 +165,9 @@ namespace Agilent.TMFramework.Lxi.Event
 		/// </summary>
 		public void ChangeSendConnection(DestinationPath oldPath, DestinationPath newPath)
 		{
-			// If oldPath has no connection yet, GetOpenConnection creates and opens one for it.
-			// That means the null branch is never reached, and oldPath is then renamed to newPath
-			// below.
-			DestinationConnection connection = GetOpenConnection(oldPath);
+			// If oldPath has no connection yet, one is added for newPath and opened on its first
+			// send.
+			DestinationConnection connection = FindConnection(oldPath);
 			if (connection == null)
 			{
 				AddConnection(newPath);
@@ -511,9 +510,11 @@ namespace Agilent.TMFramework.Lxi.Event
 					m_lxiEventMessageQueue.Enqueue(args.LxiMessage);
 				}
 			}
-			if (MessageArrived != null)
+			// The last handler may be removed on another thread meanwhile.
+			LxiMessageArrivedEventHandler handler = MessageArrived;
+			if (handler != null)
 			{
-				MessageArrived(sender, args);
+				handler(sender, args);
 			} 
 		}
 		#endregion
@@ -569,13 +570,14 @@ namespace Agilent.TMFramework.Lxi.Event
 
 			DestinationConnection connection = new DestinationConnection(path, m_adapterAddress);
 			// The connection is registered before its endpoints are added. If the path lists the
-			// same destination twice, the exception below leaves the connection and the endpoints
-			// added so far still registered.
+			// same destination twice, the connection and the endpoints added so far are removed
+			// again before the exception below.
 			m_connections.Add(path.ToString(), connection);
 			foreach (Destination destination in path.Destinations)
 			{
 				if (m_endpoints.ContainsKey(destination.ToString()))
 				{
+					RemoveDestinationConnection(path);
 					throw new ArgumentException(string.Format(
 						"The path '{0}' has a duplicate entry of '{1}'",
 						path.ToString(), destination.ToString()));

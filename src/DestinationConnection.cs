@@ -133,13 +133,23 @@ namespace Agilent.TMFramework.Lxi.Event
                     continue;
                 }
 
-                m_sockets.Add(destination.ToString(), ConnectSocket(destination.Address, destination.Port ));
+                // Sockets from an open that failed part way stay, and a destination listed twice
+                // gets one socket.
+                if (!m_sockets.ContainsKey(destination.ToString()))
+                {
+                    m_sockets.Add(destination.ToString(), ConnectSocket(destination.Address, destination.Port ));
+                }
             }
             m_isOpen = true;
         }
 
         private void OpenUdpConnection(Destination destination)
         {
+            // A path with both ALL and the multicast address keeps only the last client.
+            if (m_udpClient != null)
+            {
+                m_udpClient.Close();
+            }
             m_udpClient = new LxiUdpClient(0, AddressFamily.InterNetwork, m_adapterAddress);
 
             // Prepare a multicast group from the LXI multicast address and the destination port
@@ -268,6 +278,7 @@ namespace Agilent.TMFramework.Lxi.Event
                     s = tempSocket;
                     break;
                 }
+                tempSocket.Close();
             }
 
             // Check whether we got a valid socket.

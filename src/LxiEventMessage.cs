@@ -309,6 +309,8 @@ namespace Agilent.TMFramework.Lxi.Event
                 int valCount = 3;
                 if (value.Length < 3) valCount = value.Length;
                 {
+                    // A shorter value leaves no characters of the previous one behind.
+                    m_hwDetect = new char[valCount];
                     Array.Copy(value, m_hwDetect, valCount);
                 }
             }

@@ -364,6 +364,7 @@ namespace Agilent.TMFramework.Lxi.Event
                 this.StatelessCheckBox.Checked = ((dialog.Flags & LxiEventFlags.Stateless) != 0);
                 this.SlopeCheckBox.Checked = ((dialog.Flags & LxiEventFlags.HWSlope) != 0);
             }
+            dialog.Dispose();
         }
 
         private void ReceiveTextBoxContextMenuStrip_ItemClicked(object sender, ToolStripItemClickedEventArgs e)

@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Collections.Generic;
@@ -133,12 +134,14 @@ namespace Agilent.TMFramework.Lxi.Event
         }
 
         /// <summary>
-        /// Runs on the thread that finished a read. It drains every queued buffer and raises one
-        /// event per packet. It then queues a fresh read for the client of the last buffer taken.
+        /// Runs on the thread that finished a read. It takes one queued buffer and raises one
+        /// event per packet. It then queues a fresh read for the client of that buffer, which
+        /// starts with the rest of a packet that the end of the buffer cut off.
         /// </summary>
         void ReceiveCompleted()
         {
             LxiTcpReceiveState packetData = null;
+            int offset = 0, length = 0;
             LxiEventTime currentTime = LxiEventTime.Now;
 
             if (TraceReceive)
@@ -158,13 +161,15 @@ namespace Agilent.TMFramework.Lxi.Event
 
                 // grab a byte array that contains one or more packets
                 // going to each peel a packet out and queue the arguments
-                int offset = 0;
-                int length = packetData.BytesRead;
+                offset = 0;
+                length = packetData.BytesRead;
                 // One read may hold several packets. Parsing advances offset and reduces length,
-                // and the loop stops when length reaches 0.
+                // and the loop stops when length reaches 0 or the rest is kept for the next read.
                 do // more packets?? process them.
                 {
                     LxiMessageArrivedEventArgs args = BuildReceiveArguments(packetData, ref offset, ref length);
+                    if (args == null)
+                        break;
                     if (TraceReceive)
                     {
                     	string msg = String.Format("[{0} {1}] ", args.LxiMessage.Sequence, args.LxiMessage.Time.ToUtcTime().ToString("mm':'ss'.'FFFFFFF"));
@@ -174,9 +179,11 @@ namespace Agilent.TMFramework.Lxi.Event
                         RaiseEventReceived(this, args);
                 }
                 while (length > 0);
+                // Each completed read queued one buffer, so taking one keeps every client read.
+                break;
             }
 
-            // ok, that drained the packet queue. See if we have more data...
+            // ok, that took one buffer from the packet queue. See if we have more data...
             if (packetData == null) // oops
                 return;
 
@@ -192,6 +199,9 @@ namespace Agilent.TMFramework.Lxi.Event
             // A new state object per read keeps the next read from sharing fields with the state
             // just processed.
             LxiTcpReceiveState state = new LxiTcpReceiveState(packetData.TcpClient);
+            state.Buffer = new byte[length + DefaultMaxLxiPacketSize];
+            Array.Copy(packetData.Buffer, offset, state.Buffer, 0, length);
+            state.BytesRead = length;
             state.AsyncOp = AsyncOperationManager.CreateOperation(null);
             ReceiveWorkerEventHandler receiveWorker = new ReceiveWorkerEventHandler(this.ReceiveEventWorker);
             receiveWorker.BeginInvoke(state, null, null, null);
@@ -201,14 +211,14 @@ namespace Agilent.TMFramework.Lxi.Event
         {
             if (receiveState == null)
                 return;
-            // A read never asks for more than 1472 bytes, so larger data arrives over several
-            // reads.
+            // A read never asks for more than 1472 bytes and goes after any bytes kept from the
+            // previous read, so a packet may arrive over several reads.
             if (receiveState.Buffer == null || receiveState.Buffer.Length < DefaultMaxLxiPacketSize)
                 receiveState.Buffer = new byte[DefaultMaxLxiPacketSize];
 
             NetworkStream ns = receiveState.TcpClient.GetStream();
             receiveState.ReadPending = true;
-            ns.BeginRead(receiveState.Buffer, 0, DefaultMaxLxiPacketSize, new AsyncCallback(this.AsynchReadCompleted), receiveState);
+            ns.BeginRead(receiveState.Buffer, receiveState.BytesRead, DefaultMaxLxiPacketSize, new AsyncCallback(this.AsynchReadCompleted), receiveState);
         }
 
         /// <summary>
@@ -224,19 +234,30 @@ namespace Agilent.TMFramework.Lxi.Event
             lock (m_syncLock)
             {
                 if (!m_listening) return;             // oops  
-                packetState.BytesRead = packetState.TcpClient.GetStream().EndRead(result);
-                packetState.Endpoint = packetState.TcpClient.Client.RemoteEndPoint;
+                int bytesRead = 0;
+                try
+                {
+                    bytesRead = packetState.TcpClient.GetStream().EndRead(result);
+                }
+                catch (IOException)
+                {
+                    // The instrument reset or aborted the connection, so it is closed below.
+                }
+                packetState.BytesRead += bytesRead;
                 packetState.Timestamp = currentTime;
 
                 // Zero bytes means the peer closed. Closing and removing the client ends its chain
                 // of reads.
-                if (!packetState.TcpClient.Connected || packetState.BytesRead == 0) // connection closed (probably)
+                if (!packetState.TcpClient.Connected || bytesRead == 0) // connection closed (probably)
                 {
-                    packetState.TcpClient.GetStream().Close();
+                    // A reset connection has no stream left to close.
+                    if (packetState.TcpClient.Connected)
+                        packetState.TcpClient.GetStream().Close();
                     packetState.TcpClient.Close();
                     m_receiveClients.Remove(packetState.TcpClient);
                     return;
                 }
+                packetState.Endpoint = packetState.TcpClient.Client.RemoteEndPoint;
             }
 
             // ok, we've got some data. Enqueue it, and then Call the receive completed code.
@@ -261,6 +282,10 @@ namespace Agilent.TMFramework.Lxi.Event
             }
             catch (Exception e)
             {
+                // A rest shorter than the largest packet may be one that the end of the read cut
+                // off. It is kept for the next read; see ReceiveCompleted.
+                if (length < DefaultMaxLxiPacketSize)
+                    return null;
                 message = new LxiEventMessage();
                 message.EventID = "LXIERROR";
                 message.Flags = LxiEventFlags.Error;

@@ -76,6 +76,10 @@ namespace Agilent.TMFramework.Lxi.Event
 			{
 				if (m_tcpListener != null)
 					m_tcpListener.SetRemoteTimeout(new TimeSpan(0, 0, 0, 1, 0));
+				// A listening client whose reconnect failed on an earlier tick tries again, unless
+				// it has been disposed since.
+				else if (m_listeningState == ListeningState.Listening && m_serverKeepAliveTimer.Enabled)
+					throw new RemotingException("Not connected to the LxiTcpListenerServer.");
 			}
 			catch (RemotingException)
 			{
@@ -87,19 +91,28 @@ namespace Agilent.TMFramework.Lxi.Event
 				m_serverKeepAliveTimer.Enabled = false;
 				m_tcpListener = null;
 
-				// A client that was listening re-registers for callbacks; a suspended or stopped
-				// client only reconnects, re-applies its port and ends up Stopped.
-				if (m_listeningState == ListeningState.Listening)
+				try
 				{
-					// start all again
-					StartListening();
+					// A client that was listening re-registers for callbacks; a suspended or stopped
+					// client only reconnects, re-applies its port and ends up Stopped.
+					if (m_listeningState == ListeningState.Listening)
+					{
+						// start all again
+						StartListening();
+					}
+					else
+					{
+						// reset all tcpListener data too
+						m_listeningState = ListeningState.Stopped;
+						GetLxiTcpListener();
+						Setup(m_listenerPort);
+					}
 				}
-				else
+				catch (Exception)
 				{
-					// reset all tcpListener data too
-					m_listeningState = ListeningState.Stopped;
-					GetLxiTcpListener();
-					Setup(m_listenerPort);
+					// The server could not be reached again. For a listening client the next tick
+					// tries again.
+					m_tcpListener = null;
 				}
 
 				m_serverKeepAliveTimer.Enabled = true;
@@ -136,16 +149,17 @@ namespace Agilent.TMFramework.Lxi.Event
 			{
 				GetLxiTcpListener();
 			}
+			// Created once, on the thread that first starts listening, before the server can send
+			// a message. Every message is posted back through this operation's synchronization
+			// context.
+			if (m_asyncOp == null)
+				m_asyncOp = AsyncOperationManager.CreateOperation(null);
+
 			// Setup is sent again on every start because the server may be a new process that has
 			// never seen this port.
 			m_tcpListener.Setup(m_listenerPort);
 			m_tcpListener.StartListening(this);
 			m_listeningState = ListeningState.Listening;
-			
-			// Created once, on the thread that first starts listening. Every message is posted
-			// back through this operation's synchronization context.
-			if (m_asyncOp == null)
-				m_asyncOp = AsyncOperationManager.CreateOperation(null);
 		}
 
 		/// <summary>
@@ -312,6 +326,8 @@ namespace Agilent.TMFramework.Lxi.Event
 			// The receive has logically completed at this point.
 			// Drain the queue and raise the event for each message.
 			LxiMessageArrivedEventArgs args = null;
+			// One drain at a time, so handlers run one after another and in arrival order.
+			lock (m_syncLock)
 			do
 			{
 				lock (m_queueMsgArrivedArgs)
@@ -338,8 +354,10 @@ namespace Agilent.TMFramework.Lxi.Event
 						Trace.WriteLine(seq + "LxiTcpListenerClient.MainThreadReceiveCompleted: " + args.ReceivedTimeStamp.ToLocalTimeString() + " at " + nowTime.ToLocalTimeString());
 					}
 
-					if (h != null)
-						h(this, args);
+					// A handler may be removed on another thread meanwhile.
+					LxiMessageArrivedEventHandler handler = h;
+					if (handler != null)
+						handler(this, args);
 				}
 			} while (args != null);
 
@@ -373,6 +391,7 @@ namespace Agilent.TMFramework.Lxi.Event
 				}
 				p.StartInfo.FileName = processName;
 				p.Start();
+				p.Dispose();
 				do
 				{
 					processes = Process.GetProcessesByName(c_serverName);
@@ -458,12 +477,12 @@ namespace Agilent.TMFramework.Lxi.Event
 				RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(registryKeyName);
 				if (registryKey != null)
 				{
-					// A missing BaseDir value leaves dirName null, which is not equal to
-					// string.Empty, so the next check still builds a path from it.
 					dirName = (string)registryKey.GetValue(variableName);
+					registryKey.Close();
 				}
 
-				if (dirName != string.Empty)
+				// A missing BaseDir value leaves dirName null.
+				if (!string.IsNullOrEmpty(dirName))
 				{
 					assemblyPath = dirName + @"\bin\" + c_serverName + ".exe";
 

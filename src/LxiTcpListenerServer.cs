@@ -113,11 +113,12 @@ namespace Agilent.TMFramework.Lxi.Event
 				string key = ClientAsyncCallbackState.GetKey(client);
 				if (!s_clients.Remove(key))
 					s_suspendedClients.Remove(key);
+
+				// The socket listener stops only once no client is registered in either list. After
+				// ShutdownServer there is no listener left to stop.
+				if (s_clients.Count == 0 && s_suspendedClients.Count == 0 && m_lxiTcpListener != null)
+					m_lxiTcpListener.StopListening();
 			}
-			
-			// The socket listener stops only once no client is registered in either list.
-			if (s_clients.Count == 0 && s_suspendedClients.Count == 0)
-				m_lxiTcpListener.StopListening();
 		}
 
 		/// <summary>
@@ -133,18 +134,16 @@ namespace Agilent.TMFramework.Lxi.Event
 
 		public TimeSpan DecrementRemoteTimeout(TimeSpan decrementTime)
 		{
-			// Uses a different lock than GetRemoteTimeout, and the returned value is read outside
-			// the lock.
 			lock (typeof(LxiTcpListenerServer))
 			{
 				s_remoteTimeout -= decrementTime;
+				return s_remoteTimeout;
 			}
-			return s_remoteTimeout;
 		}
 		public TimeSpan GetRemoteTimeout()
 		{
 			TimeSpan timeout;
-			lock (typeof(LxiTcpListener))
+			lock (typeof(LxiTcpListenerServer))
 			{
 				timeout = s_remoteTimeout;
 			}

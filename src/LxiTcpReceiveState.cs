@@ -72,8 +72,8 @@ namespace Agilent.TMFramework.Lxi.Event
 
 		private TcpClient m_tcpClient;
 		/// <summary>
-		/// Each state owns a fixed 1472-byte buffer, so a single read never returns more than 1472
-		/// bytes.
+		/// Each state owns a buffer of at least 1472 bytes, and a single read never returns more
+		/// than 1472 bytes.
 		/// </summary>
 		private byte[] m_buffer = new byte[1472];
 		private int m_bytesRead;

@@ -91,7 +91,17 @@ namespace Agilent.TMFramework.Lxi.Event
             if (m_client == null)
             {
                 m_client = new LxiUdpClient(m_port, AddressFamily.InterNetwork, string.Empty);
-                m_client.JoinMulticastGroup( m_multiIPAddress, m_adapterIPAddress);
+                try
+                {
+                    m_client.JoinMulticastGroup( m_multiIPAddress, m_adapterIPAddress);
+                }
+                catch
+                {
+                    // A client without the membership is dropped, so the next start joins again.
+                    m_client.Close();
+                    m_client = null;
+                    throw;
+                }
             }
 
             ReceiveWorkerEventHandler ReceiveWorker = new ReceiveWorkerEventHandler(ReceiveEventWorker);
@@ -194,12 +204,14 @@ namespace Agilent.TMFramework.Lxi.Event
 
         private void PoolThreadReceiveCompleted(object operationState)
         {
-            if (m_asyncOp != null)
+            // StopListening may clear m_asyncOp on another thread meanwhile.
+            AsyncOperation asyncOp = m_asyncOp;
+            if (asyncOp != null)
             {
                 try
                 {
                     // Event is on the pool thread (not main thread) so invoke on master thread
-                    m_asyncOp.PostOperationCompleted(MainThreadReceiveCompletedDelegate, operationState);
+                    asyncOp.PostOperationCompleted(MainThreadReceiveCompletedDelegate, operationState);
                 }
                 catch (InvalidOperationException) { }
             }
@@ -218,7 +230,18 @@ namespace Agilent.TMFramework.Lxi.Event
                 // Create an Event handler with the mesage
                 int offset = 0;
                 int length = bytes.Length;
-                m_data = LxiEventMessage.ParsePacketBytes(bytes, ref offset, ref length);
+                try
+                {
+                    m_data = LxiEventMessage.ParsePacketBytes(bytes, ref offset, ref length);
+                }
+                catch (Exception ex)
+                {
+                    // A malformed datagram is raised as an error event, and listening goes on.
+                    m_data = new LxiEventMessage();
+                    m_data.EventID = "LXIERROR";
+                    m_data.Flags = LxiEventFlags.Error;
+                    m_data.AddNote("Error parsing LXI Event packet: " + ex.Message + "\r\n");
+                }
                 m_data.AddNote("UDP Source: " + source.Address.ToString() + "\r\n");
                 m_data.AddNote("When received: " + eventTime.ToLocalTimeString() + "\r\n");
 
