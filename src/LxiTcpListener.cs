@@ -199,9 +199,13 @@ namespace Agilent.TMFramework.Lxi.Event
             // A new state object per read keeps the next read from sharing fields with the state
             // just processed.
             LxiTcpReceiveState state = new LxiTcpReceiveState(packetData.TcpClient);
-            state.Buffer = new byte[length + DefaultMaxLxiPacketSize];
-            Array.Copy(packetData.Buffer, offset, state.Buffer, 0, length);
-            state.BytesRead = length;
+            // Only a kept rest needs a buffer larger than the one the state already owns.
+            if (length > 0)
+            {
+                state.Buffer = new byte[length + DefaultMaxLxiPacketSize];
+                Array.Copy(packetData.Buffer, offset, state.Buffer, 0, length);
+                state.BytesRead = length;
+            }
             state.AsyncOp = AsyncOperationManager.CreateOperation(null);
             ReceiveWorkerEventHandler receiveWorker = new ReceiveWorkerEventHandler(this.ReceiveEventWorker);
             receiveWorker.BeginInvoke(state, null, null, null);
