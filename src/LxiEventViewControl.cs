@@ -16,11 +16,11 @@ namespace Agilent.TMFramework.Lxi.Event
         /// <summary>
         /// 2 &lt;&lt; 16 = 131072 characters. Each arriving message checks this limit once.
         /// </summary>
-        private const int s_maxEventTextLength = (2 << 16);
+        private const int c_maxEventTextLength = (2 << 16);
         /// <summary>
         /// 2 &lt;&lt; 13 = 16384 characters.
         /// </summary>
-        private const int s_EventTextLengthDecrement = (2 << 13);
+        private const int c_eventTextLengthDecrement = (2 << 13);
         private string m_adapterAddress = String.Empty;
         private string m_adapterDescription = c_defaultAdapterDescription;
         private LxiEventManager m_eventManager;
@@ -202,10 +202,10 @@ namespace Agilent.TMFramework.Lxi.Event
         {
             ReceiveRichTextBox.SuspendLayout();
             //Manage textbox size.
-            if (ReceiveRichTextBox.TextLength > s_maxEventTextLength)
+            if (ReceiveRichTextBox.TextLength > c_maxEventTextLength)
             {
                 //remove the first 2^14 characters
-                ReceiveRichTextBox.Text = ReceiveRichTextBox.Text.Remove(0, s_EventTextLengthDecrement);
+                ReceiveRichTextBox.Text = ReceiveRichTextBox.Text.Remove(0, c_eventTextLengthDecrement);
             }
             // A null message and one whose text is empty are both logged as <NO DATA>.
             if (data.LxiMessage == null ||

@@ -67,7 +67,7 @@ namespace Agilent.TMFramework.Lxi.Event
 
         }
         #endregion
-		#region Event Hosecode
+		#region Event Handlers
         /// <summary>
         /// Pushes the properties into the controls. Setting Checked raises the CheckedChanged
         /// handlers, which write the same bit back, so loading leaves m_flags as it was. Bits other

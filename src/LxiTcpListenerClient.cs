@@ -274,12 +274,12 @@ namespace Agilent.TMFramework.Lxi.Event
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			add
 			{
-				this.h += value;
+				this.m_messageArrived += value;
 			}
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			remove
 			{
-				this.h -= value;
+				this.m_messageArrived -= value;
 			}
 		}
 
@@ -355,7 +355,7 @@ namespace Agilent.TMFramework.Lxi.Event
 					}
 
 					// A handler may be removed on another thread meanwhile.
-					LxiMessageArrivedEventHandler handler = h;
+					LxiMessageArrivedEventHandler handler = m_messageArrived;
 					if (handler != null)
 						handler(this, args);
 				}
@@ -685,7 +685,7 @@ namespace Agilent.TMFramework.Lxi.Event
 		/// <summary>
 		/// Delegate list behind the MessageArrived event.
 		/// </summary>
-		private LxiMessageArrivedEventHandler h;	// backing store for handler definition events LxiEventMessageArrived
+		private LxiMessageArrivedEventHandler m_messageArrived;	// backing store for the MessageArrived event
 
 	}
 }

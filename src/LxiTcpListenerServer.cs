@@ -21,7 +21,7 @@ namespace Agilent.TMFramework.Lxi.Event
 
 		public LxiTcpListenerServer()
 		{
-			m_asynchCallback = new AsyncCallback(MyAsyncCallbackHandler);
+			m_asynchCallback = new AsyncCallback(ClientCallbackCompleted);
 			m_lxiTcpListener = new LxiTcpListener();
 			m_lxiTcpListener.MessageArrived += new LxiMessageArrivedEventHandler(MessageArrivedHandler);
 		}
@@ -222,7 +222,7 @@ namespace Agilent.TMFramework.Lxi.Event
 		/// client or marks the client idle. If the call failed, the client is removed and its
 		/// queued messages are discarded.
 		/// </summary>
-		private void MyAsyncCallbackHandler(IAsyncResult result)
+		private void ClientCallbackCompleted(IAsyncResult result)
 		{
 			// Indicate that this thread is not using the remote callback delegate, so we know
 			// to call BeginInvoke again when new messages arrive.

@@ -14,10 +14,10 @@ namespace Agilent.TMFramework.Lxi.Event
 		/// empty or null adapter address binds to all interfaces; an invalid one makes
 		/// IPAddress.Parse throw.
 		/// </summary>
-		public LxiUdpClient(int port, AddressFamily ad, string adapterAddress)
+		public LxiUdpClient(int port, AddressFamily addressFamily, string adapterAddress)
 		{
 			// Creates an udp client with IPv4 or IPv6 address family.
-			m_udpClient = new UdpClient(ad);
+			m_udpClient = new UdpClient(addressFamily);
 
 			// Do reuse address so no conflicts arise if the TMC is simulatenously
 			// running on another system, or if master composite MAS is on the network.

@@ -104,8 +104,8 @@ namespace Agilent.TMFramework.Lxi.Event
                 }
             }
 
-            ReceiveWorkerEventHandler ReceiveWorker = new ReceiveWorkerEventHandler(ReceiveEventWorker);
-            ReceiveWorker.BeginInvoke(PoolThreadReceiveCompletedDelegate, null, null);
+            ReceiveWorkerEventHandler receiveWorker = new ReceiveWorkerEventHandler(ReceiveEventWorker);
+            receiveWorker.BeginInvoke(PoolThreadReceiveCompletedDelegate, null, null);
         }
 
         public void SuspendListening()
