@@ -546,7 +546,7 @@ namespace Agilent.TMFramework.Lxi.Event
 				if (m_endpoints.ContainsKey(destination.ToString()))
 				{
 					DestinationConnection connection = m_endpoints[destination.ToString()];
-					if ((object)connection != (object)excludeConnection)
+					if (connection != excludeConnection)
 					{
 						badEndpoint = destination.ToString();
 						break;

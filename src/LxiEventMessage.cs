@@ -212,9 +212,9 @@ namespace Agilent.TMFramework.Lxi.Event
 
             ev.Data = new LxiData[dataPackets.Count];
             int j = 0;
-            foreach (LxiData message in dataPackets.ToArray())
+            foreach (LxiData dataPacket in dataPackets.ToArray())
             {
-                ev.Data[j++] = (LxiData)message;
+                ev.Data[j++] = dataPacket;
             }
 
             length = length - (dataOffset - offset);
@@ -747,7 +747,7 @@ namespace Agilent.TMFramework.Lxi.Event
         /// </returns>
         public override string ToString()
         {
-            return ToPtpTime().ToString(); ;
+            return ToPtpTime().ToString();
         }
 
         /// <summary>
@@ -820,7 +820,7 @@ namespace Agilent.TMFramework.Lxi.Event
         {
             LxiEventTime time = new LxiEventTime();
             time.Seconds = timePtp.Seconds;
-            time.FractionalSeconds = ((double)timePtp.NanoSeconds * 1e-9) + ((timePtp.FractionalNanoSeconds / 65536.0) * 1e-9);
+            time.FractionalSeconds = (timePtp.NanoSeconds * 1e-9) + ((timePtp.FractionalNanoSeconds / 65536.0) * 1e-9);
             return time;
         }
 
@@ -846,9 +846,7 @@ namespace Agilent.TMFramework.Lxi.Event
         /// <returns>A representation of the time span in seconds.</returns>
         public double TimeSpanFrom(LxiEventTime spanStartTime)
         {
-            double result = 0;
-            result = Seconds - spanStartTime.Seconds + (FractionalSeconds - spanStartTime.FractionalSeconds);
-            return result;
+            return Seconds - spanStartTime.Seconds + (FractionalSeconds - spanStartTime.FractionalSeconds);
         }
     }
 }

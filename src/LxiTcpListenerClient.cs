@@ -51,7 +51,7 @@ namespace Agilent.TMFramework.Lxi.Event
 			GetLxiTcpListener();
 
 			// Register with the lease object
-			ILease lease = (ILease)m_tcpListener.GetLifetimeLease();
+			ILease lease = m_tcpListener.GetLifetimeLease();
 			if (lease != null)
 				lease.Register(this);
 
@@ -196,7 +196,7 @@ namespace Agilent.TMFramework.Lxi.Event
 			// once stop listening is called the listener is nulled, so nulls here are ok
 			try
 			{
-				ILease lease = (ILease)m_tcpListener.GetLifetimeLease();
+				ILease lease = m_tcpListener.GetLifetimeLease();
 				if (lease != null)
 					lease.Unregister(this);
 			}

@@ -200,7 +200,7 @@ namespace Agilent.TMFramework.Lxi.Event
 				// messages in order.
 				for(int idx = s_clients.Count - 1; idx >= 0; --idx)
 				{
-					ClientAsyncCallbackState state = (ClientAsyncCallbackState)s_clients.Values[idx];
+					ClientAsyncCallbackState state = s_clients.Values[idx];
 					lock (state.SyncLock)
 					{
 						if (!state.CallbackInProgress)
@@ -286,7 +286,7 @@ namespace Agilent.TMFramework.Lxi.Event
 					return string.Empty;
 
 				// The object URI is unique per marshalled client, so it works as a dictionary key.
-				return System.Runtime.Remoting.RemotingServices.GetObjectUri((MarshalByRefObject)(object)client);
+				return System.Runtime.Remoting.RemotingServices.GetObjectUri((MarshalByRefObject)client);
 			}
 
 			public LxiMessageArrivedClientHandler RemoteAsyncDelegate

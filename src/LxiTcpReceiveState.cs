@@ -75,7 +75,7 @@ namespace Agilent.TMFramework.Lxi.Event
 		/// Each state owns a buffer of at least 1472 bytes, and a single read never returns more
 		/// than 1472 bytes.
 		/// </summary>
-		private byte[] m_buffer = new byte[1472];
+		private byte[] m_buffer = new byte[LxiTcpListener.DefaultMaxLxiPacketSize];
 		private int m_bytesRead;
 		private LxiEventTime m_timestamp;
 		private EndPoint m_endpoint;
