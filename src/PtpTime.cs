@@ -9,7 +9,7 @@ namespace Agilent.TMFramework.Lxi.Timing
     public class PtpTime
     {
         private static readonly DateTime s_epoch = new DateTime(1900, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-        private const long c_ticksPerSecond = 10000000;
+        private const long c_ticksPerSecond = TimeSpan.TicksPerSecond;
         private const long c_nanoSecondsPerTick = 100;
 
         private UInt64 m_seconds;
